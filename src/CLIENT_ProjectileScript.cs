@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CLIENT_ProjectileScript:MonoBehaviour{
+    void Start(){
+        
+    }
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class CLIENT_gameOverCanvas:MonoBehaviour{
+    void OnEnable()
+    {
+    }
+}
