@@ -143,22 +143,23 @@ static partial class Scenes
         var clientSettings = clientManager.GetComponent<CLIENT_ClientSettingsScript>();
         clientSettings.cv_hitMarkersEnabled = true;
 
-        // The map, with a trigger zone and a solid box on the target dummy's path.
+        // The map, with a trigger zone and a solid box on the path of the target dummy, which walks
+        // to and fro in front of the first spawn point.
         var map = Make("Map", null, typeof(SERVER_MapScript)).GetComponent<SERVER_MapScript>();
-        Make("Floor", map.transform, new Vector3(0, -0.5f, 0), typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(40, 1, 40);
+        Make("Floor", map.transform, new Vector3(0, -0.5f, 0), typeof(BoxCollider)).GetComponent<BoxCollider>().size = new Vector3(30, 1, 30);
         Box<Transform>("Wall", map.transform, new Vector3(-4, 2, -4), new Vector3(3, 4, 3), DefaultLayer);
-        Box<SERVER_colliderForwardScript>("DummyZone", map.transform, new Vector3(-3, 1, 8), new Vector3(1, 2, 1), IgnoreRaycastLayer, true)
+        Box<SERVER_colliderForwardScript>("DummyZone", map.transform, new Vector3(0, 1, 8), new Vector3(1, 2, 1), IgnoreRaycastLayer, true)
             .layerMask = 1 << HitboxLayer;
-        Box<CLIENT_ColliderHelpScript>("DummyBlock", map.transform, new Vector3(3, 1, 8), new Vector3(0.5f, 0.5f, 0.5f), DefaultLayer);
-        map.respawns_FFA = new[] { new Vector3(0, 1.05f, 0), new Vector3(0, 1.05f, 4), new Vector3(-8, 1.05f, -8) }
+        Box<CLIENT_ColliderHelpScript>("DummyBlock", map.transform, new Vector3(0.6f, 0.5f, 12), new Vector3(0.5f, 0.5f, 0.5f), DefaultLayer);
+        map.respawns_FFA = new[] { new Vector3(0, 1.05f, 0), new Vector3(4, 1.05f, 4), new Vector3(-8, 1.05f, -8) }
             .Select((p, i) => Make("Spawn" + i, map.transform, p).transform).ToList();
         map.respawns_BLUE = new List<Transform>();
         map.respawns_RED = new List<Transform>();
 
-        var dummy = Make("TargetDummy", null, new Vector3(-4, 1.05f, 8), typeof(SERVER_TargetDummyScript)).GetComponent<SERVER_TargetDummyScript>();
+        var dummy = Make("TargetDummy", null, new Vector3(0, 1.05f, 4), typeof(SERVER_TargetDummyScript)).GetComponent<SERVER_TargetDummyScript>();
         dummy.entityName = "dummy";
-        dummy.pos1 = new Vector3(-4, 1.05f, 8);
-        dummy.pos2 = new Vector3(4, 1.05f, 8);
+        dummy.pos1 = new Vector3(0, 1.05f, 4);
+        dummy.pos2 = new Vector3(0, 1.05f, 14);
         dummy.speed = 0.01f;
         Box<Transform>("HB_body", dummy.transform, new Vector3(0, -0.3f, 0), new Vector3(0.8f, 1.2f, 0.8f), HitboxLayer);
         Box<Transform>("HB_head", dummy.transform, new Vector3(0, 0.6f, 0), new Vector3(0.5f, 0.5f, 0.5f), HitboxLayer);

@@ -122,7 +122,7 @@ static class Program
         {
             Console.WriteLine(g.name + (g.activeInHierarchy ? " (active)" : " (inactive)") + " position " + g.transform.position
                 + " rotation " + g.transform.eulerAngles + " scale " + g.transform.localScale + (g.transform.parent != null ? " parent " + g.transform.parent.name : ""));
-            foreach (Component c in g.components.Where(c => c is not Transform))
+            foreach (Component c in g.components)
             {
                 Console.WriteLine("  " + c.GetType().Name);
                 for (Type t = c.GetType(); t != typeof(Component); t = t.BaseType)

@@ -115,6 +115,7 @@ public class SERVER_GameManagementScript : NetworkBehaviour
 
     public void StopGame() {
         SetGameState(GameState.LOBBY);
+        stopGameRpc();
     }
 
     [ObserversRpc]

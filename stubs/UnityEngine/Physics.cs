@@ -18,13 +18,19 @@ namespace UnityEngine
         public Vector3 center => (min + max) / 2f;
         public Shape(Vector3 min, Vector3 max, float radius) { this.min = min; this.max = max; this.radius = radius; }
 
-        static float Gap(float aMin, float aMax, float bMin, float bMax) => Math.Max(0f, Math.Max(bMin - aMax, aMin - bMax));
+        // Negative where the intervals overlap: minus the depth of the overlap.
+        static float Gap(float aMin, float aMax, float bMin, float bMax) => Math.Max(bMin - aMax, aMin - bMax);
 
-        /// <summary>Distance between the surfaces when this shape is moved by offset; 0 or less means overlap.</summary>
-        public float Distance(Shape b, Vector3 offset) => new Vector3(
-            Gap(min.x + offset.x, max.x + offset.x, b.min.x, b.max.x),
-            Gap(min.y + offset.y, max.y + offset.y, b.min.y, b.max.y),
-            Gap(min.z + offset.z, max.z + offset.z, b.min.z, b.max.z)).magnitude - radius - b.radius;
+        /// <summary>Signed distance between the surfaces when this shape is moved by offset; below 0 means overlap.</summary>
+        public float Distance(Shape b, Vector3 offset)
+        {
+            var gap = new Vector3(
+                Gap(min.x + offset.x, max.x + offset.x, b.min.x, b.max.x),
+                Gap(min.y + offset.y, max.y + offset.y, b.min.y, b.max.y),
+                Gap(min.z + offset.z, max.z + offset.z, b.min.z, b.max.z));
+            float outside = Vector3.Max(gap, Vector3.zero).magnitude;
+            return (outside > 0 ? outside : Math.Max(gap.x, Math.Max(gap.y, gap.z))) - radius - b.radius;
+        }
 
         /// <summary>Distance along a unit direction at which a sweep first touches b; when it starts
         /// inside b, where it leaves it if backfaces is set; null if it doesn't.</summary>
