@@ -53,6 +53,10 @@ static class Example
     public static string[] Lines(string output, string prefix) =>
         output.Split('\n').Where(l => l.StartsWith(prefix)).Select(l => l.Substring(prefix.Length)).ToArray();
 
+    /// <summary>The inspect blocks of objects of that name, one string each.</summary>
+    public static string[] Blocks(string output, string name) =>
+        Regex.Matches(output, "^" + Regex.Escape(name) + @" \(\w+\) position .*\n(  .*\n)*", RegexOptions.Multiline).Select(m => m.Value).ToArray();
+
     /// <summary>The world positions printed by inspect for objects of that name.</summary>
     public static float[][] Positions(string output, string name) =>
         Regex.Matches(output, "^" + Regex.Escape(name) + @" \(\w+\) position \(([^)]*)\)", RegexOptions.Multiline)
