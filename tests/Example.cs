@@ -31,13 +31,15 @@ static class Example
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false
         };
-        start.Environment["PLAYERPREFS_FILE"] = prefs ?? Temp();
-        start.Environment["RELAY_REGISTRY_FILE"] = relay ?? Temp();
+        string ownPrefs = prefs == null ? Temp() : null, ownRelay = relay == null ? Temp() : null;
+        start.Environment["PLAYERPREFS_FILE"] = prefs ?? ownPrefs;
+        start.Environment["RELAY_REGISTRY_FILE"] = relay ?? ownRelay;
         using Process process = Process.Start(start);
         process.StandardInput.Write(script);
         process.StandardInput.Close();
         string output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
+        foreach (string file in new[] { ownPrefs, ownRelay }) if (file != null) File.Delete(file);
         return output.Replace("\r", "");
     }
 

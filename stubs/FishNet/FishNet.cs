@@ -25,7 +25,6 @@ namespace FishNet
         public static NetworkManager NetworkManager => UnityEngine.Object.FindObjectsByType<NetworkManager>(FindObjectsSortMode.None).FirstOrDefault();
         public static ServerManager ServerManager => NetworkManager?.ServerManager;
         public static ClientManager ClientManager => NetworkManager?.ClientManager;
-        public static TimeManager TimeManager => NetworkManager?.TimeManager;
     }
 }
 
