@@ -49,6 +49,7 @@ public class LobbyTests
             Assert.Empty(Lines(refused, "text CodeText"));
         }
         Assert.Contains("Relay: join code ZZZZZZ not found", Run("frames 1\ntype CodeField ZZZZZZ\nclick JoinButton\n", relay: relay));
+        File.Delete(relay);
     }
 
     [Fact]

@@ -20,6 +20,7 @@ public class SettingsTests
 
         string again = Run(Playing + "press Escape\nframes 2\nshow\n", prefs: prefs);
         Assert.Equal(new[] { "3.1622777", "2", "0.25" }, new[] { "XSens", "YSens", "Volume" }.Select(n => Lines(again, "field " + n + "Field: ").Single()));
+        System.IO.File.Delete(prefs);
     }
 
     [Fact]
