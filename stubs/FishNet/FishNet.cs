@@ -301,7 +301,7 @@ namespace FishNet.Managing.Server
         /// <summary>A remote client leaves: its objects are despawned.</summary>
         internal void DisconnectRemote(NetworkConnection connection)
         {
-            foreach (NetworkBehaviour b in UnityEngine.Object.FindObjectsByType<NetworkBehaviour>(FindObjectsSortMode.None))
+            foreach (NetworkBehaviour b in UnityEngine.Component.all.OfType<NetworkBehaviour>().ToArray())
                 if (b.owner == connection && b.networkStarted) Despawn(b.gameObject);
             Clients.Remove(connection.ClientId);
             OnRemoteConnectionState?.Invoke(connection, new RemoteConnectionStateArgs(RemoteConnectionState.Stopped, connection.ClientId));
