@@ -247,7 +247,7 @@ namespace FishNet.Managing
         internal static void Call(NetworkBehaviour b, Action<NetworkBehaviour> callback, string name)
         {
             try { callback(b); }
-            catch (Exception e) { Debug.LogError(e.GetType().Name + ": " + e.Message + " (" + b.GetType().Name + "." + name + " on " + b.name + ")"); }
+            catch (Exception e) { Messages.Report(e, b, name); }
         }
 
         /// <summary>Starts behaviours on the server, and on the local client when it runs.</summary>
@@ -327,12 +327,8 @@ namespace FishNet.Managing.Server
 
     internal static class HierarchyExtensions
     {
-        internal static IEnumerable<NetworkBehaviour> GetComponentsInHierarchy(this GameObject go)
-        {
-            foreach (NetworkBehaviour b in go.GetComponents<NetworkBehaviour>()) yield return b;
-            for (int i = 0; i < go.transform.childCount; i++)
-                foreach (NetworkBehaviour b in go.transform.GetChild(i).gameObject.GetComponentsInHierarchy()) yield return b;
-        }
+        internal static IEnumerable<NetworkBehaviour> GetComponentsInHierarchy(this GameObject go) =>
+            go.SelfAndDescendants().SelectMany(g => g.GetComponents<NetworkBehaviour>());
     }
 }
 

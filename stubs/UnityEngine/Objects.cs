@@ -249,12 +249,12 @@ namespace UnityEngine
             MethodInfo m = Find(b.GetType(), message, args.Length);
             if (m == null) return;
             try { m.Invoke(b, args); }
-            catch (TargetInvocationException e)
-            {
-                Exception inner = e.InnerException;
-                Debug.LogError(inner.GetType().Name + ": " + inner.Message + " (" + b.GetType().Name + "." + message + " on " + b.name + ")");
-            }
+            catch (TargetInvocationException e) { Report(e.InnerException, b, message); }
         }
+
+        /// <summary>Logs an exception a script threw and lets the frame go on, as Unity does.</summary>
+        internal static void Report(Exception e, MonoBehaviour b, string message) =>
+            Debug.LogError(e.GetType().Name + ": " + e.Message + " (" + b.GetType().Name + "." + message + " on " + b.name + ")");
 
         internal static void Awaken(MonoBehaviour b)
         {

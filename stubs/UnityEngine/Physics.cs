@@ -213,10 +213,14 @@ namespace UnityEngine
             float length = motion.magnitude;
             if (length < 1e-7f) return Vector3.zero;
             float allowed = length;
+            IEnumerable<Collider> solids = Colliders(~0, QueryTriggerInteraction.Ignore);
             foreach (Collider mover in movers)
-                foreach (Collider c in Colliders(~0, QueryTriggerInteraction.Ignore))
-                    if (Interacts(mover, c) && mover.WorldShape().Sweep(c.WorldShape(), motion / length, length, false) is float t)
+            {
+                Shape shape = mover.WorldShape();
+                foreach (Collider c in solids)
+                    if (Interacts(mover, c) && shape.Sweep(c.WorldShape(), motion / length, length, false) is float t)
                         allowed = Math.Min(allowed, Math.Max(0, t - Skin));
+            }
             return motion * (allowed / length);
         }
 
@@ -242,10 +246,11 @@ namespace UnityEngine
             }
 
             Collider[] all = Colliders(~0, QueryTriggerInteraction.Collide).ToArray();
+            Shape[] shapes = all.Select(c => c.WorldShape()).ToArray();
             var now = new Dictionary<(int, int), (Collider, Collider)>();
             for (int i = 0; i < all.Length; i++)
                 for (int j = i + 1; j < all.Length; j++)
-                    if (Interacts(all[i], all[j]) && all[i].WorldShape().Distance(all[j].WorldShape(), Vector3.zero) < 0)
+                    if (Interacts(all[i], all[j]) && shapes[i].Distance(shapes[j], Vector3.zero) < 0)
                         now[(Math.Min(all[i].id, all[j].id), Math.Max(all[i].id, all[j].id))] = (all[i], all[j]);
             foreach (var pair in now.Where(p => !contacts.ContainsKey(p.Key)).ToArray()) Contact(pair.Value, "Enter");
             foreach (var pair in contacts.Where(p => !now.ContainsKey(p.Key)).ToArray()) Contact(pair.Value, "Exit");
