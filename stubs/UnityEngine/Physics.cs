@@ -225,7 +225,8 @@ namespace UnityEngine
         }
 
         /// <summary>One physics step: rigidbodies fall and move (per axis, stopping and zeroing that
-        /// velocity on a hit), then contact messages for pairs that began or stopped overlapping.</summary>
+        /// velocity on a hit; a body whose fall was blocked loses horizontal speed to the default
+        /// material's friction, 0.6), then contact messages for pairs that began or stopped overlapping.</summary>
         internal static void Step()
         {
             foreach (Rigidbody body in Component.all.OfType<Rigidbody>().Where(b => b != null && b.gameObject.activeInHierarchy).ToArray())
@@ -234,14 +235,19 @@ namespace UnityEngine
                 Collider[] own = body.gameObject.SelfAndDescendants().SelectMany(g => g.components.OfType<Collider>())
                     .Where(c => c.Live && !c.isTrigger).ToArray();
                 Vector3 v = body.linearVelocity;
+                bool resting = false;
                 for (int axis = 0; axis < 3; axis++)
                 {
                     Vector3 step = new Vector3(axis == 0 ? v.x : 0, axis == 1 ? v.y : 0, axis == 2 ? v.z : 0) * Time.fixedDeltaTime;
                     Vector3 moved = SweepSolid(own, step);
                     body.position += moved;
-                    if ((moved - step).sqrMagnitude > 1e-12f)
-                        v = new Vector3(axis == 0 ? 0 : v.x, axis == 1 ? 0 : v.y, axis == 2 ? 0 : v.z);
+                    if ((moved - step).sqrMagnitude <= 1e-12f) continue;
+                    resting |= axis == 1 && step.y < 0;
+                    v = new Vector3(axis == 0 ? 0 : v.x, axis == 1 ? 0 : v.y, axis == 2 ? 0 : v.z);
                 }
+                float speed = new Vector3(v.x, 0, v.z).magnitude, friction = 0.6f * 9.81f * Time.fixedDeltaTime;
+                if (resting && speed > 0)
+                    v = speed <= friction ? new Vector3(0, v.y, 0) : new Vector3(v.x * (1 - friction / speed), v.y, v.z * (1 - friction / speed));
                 body.linearVelocity = v;
             }
 
