@@ -246,7 +246,7 @@ namespace UnityEngine
                     v = new Vector3(axis == 0 ? 0 : v.x, axis == 1 ? 0 : v.y, axis == 2 ? 0 : v.z);
                 }
                 float speed = new Vector3(v.x, 0, v.z).magnitude, friction = 0.6f * 9.81f * Time.fixedDeltaTime;
-                if (resting && speed > 0)
+                if (resting)
                     v = speed <= friction ? new Vector3(0, v.y, 0) : new Vector3(v.x * (1 - friction / speed), v.y, v.z * (1 - friction / speed));
                 body.linearVelocity = v;
             }
