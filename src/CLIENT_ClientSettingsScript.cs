@@ -17,6 +17,7 @@ public class CLIENT_ClientSettingsScript:MonoBehaviour{
         foreach(KeyValuePair<string,CLIENT_SettingHelperIndividualScript> setting in floatSettingsUIObjects){
             floatSettings.Add(setting.Key,0);
         }
+        ReadSettings();
     }
     public void LoadSettings(){
         ReadSettings();

@@ -44,6 +44,16 @@ public class NETWORK_PlayerDataManager:NetworkBehaviour{
         }
         if(!IsServerInitialized){ClientManager.OnRemoteConnectionState+=HandleConnectionStateClient;}
     }
+    public override void OnStopServer()
+    {
+        base.OnStopServer();
+        ServerManager.OnRemoteConnectionState-=HandleConnectionState;
+    }
+    public override void OnStopClient()
+    {
+        base.OnStopClient();
+        ClientManager.OnRemoteConnectionState-=HandleConnectionStateClient;
+    }
     void HandleConnectionState(NetworkConnection conn,RemoteConnectionStateArgs state)
     {
         if(state.ConnectionState==RemoteConnectionState.Started){

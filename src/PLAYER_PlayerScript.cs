@@ -477,6 +477,8 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 	public void stopGame()
 	{
 		isGameStarted = false;
+		weapon0ID.OnChange -= weaponID_OnChange_mainHand;
+		weapon1ID.OnChange -= weaponID_OnChange_offHand;
 
 		//MOVEMENT
 		TimeManager.OnTick -= TimeManagerTickEventHandler;

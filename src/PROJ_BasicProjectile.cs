@@ -36,6 +36,7 @@ public class PROJ_BasicProjectile : MonoBehaviour
 
     public void Move() {
         life--;
+        if (life <= 0) Destroy(gameObject);
         currentStep++;
         checkAhead();
         transform.position += currentVelocity / 60f;

@@ -139,6 +139,7 @@ public class WEAPON_BasicGun : SERVER_WeaponScript
         System.Array.Sort(hits, (x, y) => x.distance.CompareTo(y.distance));
 
         foreach (RaycastHit h in hits) {
+            if (source.recursivelyCheckIfTargetIsSource(h.transform)) { continue; } //Skip the source's own colliders
             hitPosition = h.point;
             hitCollider = h.collider;
 

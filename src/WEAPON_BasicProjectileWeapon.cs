@@ -93,7 +93,7 @@ public class WEAPON_BasicProjectileWeapon : SERVER_WeaponScript
     {
         PROJ_BasicProjectile thisProj = Instantiate(projectilePrefab, tracerPos.position, transform.rotation).GetComponent<PROJ_BasicProjectile>();
         thisProj.source = source.escr;
-        thisProj.PreStart((Quaternion.Euler(source.GetTotalRotation()) * Vector3.forward).normalized * source.weapon().GetComponent<WEAPON_BasicProjectileWeapon>().projectileMuzzleVelocity);
+        thisProj.PreStart(velocity);
 
         SFX_MainAudioSource.playSound(SFX_FireClip, SFX_FireVolume);
 

@@ -1,5 +1,6 @@
 /*
- * Adds burst fire to the raycast gun. A trigger pull only starts a tick countdown, and FixedUpdate
+ * Adds burst fire to the raycast gun; with it disabled, the gun fires as the raycast gun does. With
+ * it enabled, a trigger pull only starts a tick countdown, and FixedUpdate
  * fires one bullet whenever the countdown is a multiple of the bullet delay, stopping once it
  * drops below zero. For each bullet, the server rolls colliders back, raycasts and restores them,
  * then recoil, sound and particles are applied.
@@ -23,10 +24,10 @@ public class WEAPON_GunAlternateModesScript : WEAPON_BasicGun
             // A value of -1 means no burst is running, and FixedUpdate ignores negative values.
             burstFireSettings.CurrentBurstFireTickCount = -1;
 
-            if ((currentAmmo % 4) != 0)
+            if ((currentAmmo % burstFireSettings.burstLength) != 0)
             {
-                burstFireSettings.CurrentBurstFireTickCount = (currentAmmo % burstFireSettings.burstLength) *
-                    (burstFireSettings.burstLength - 1);
+                burstFireSettings.CurrentBurstFireTickCount = ((currentAmmo % burstFireSettings.burstLength) - 1) *
+                    burstFireSettings.burstDelayBetweenBullets;
             }
         }
     }
@@ -34,6 +35,7 @@ public class WEAPON_GunAlternateModesScript : WEAPON_BasicGun
 
     public override void FireGun()
     {
+        if (!burstFireSettings.enabled) { base.FireGun(); return; }
         if (attackDelayTicks > 0) return;
         attackDelayTicks = wv_attackSpeed;
 

@@ -55,21 +55,25 @@ public  class networkButtonScript:MonoBehaviour{
         onlineHostButton.onClick.AddListener(()=>{
             _m.SetClientTransport(f);
             CLIENT_ClientManager.Instance.playerName=nameField.text;
+            Task<string> hosting=null;
             if(!disableStartButton){
-                createRelay();
+                hosting=createRelay();
             }
             disableStartButton=true;
             hideNetworkButtons();
+            if(hosting!=null){showNetworkButtonsIfFailed(hosting);}
         });
         onlineClientButton.onClick.AddListener(()=>{
             _m.SetClientTransport(f);
             CLIENT_ClientManager.Instance.playerName=nameField.text;
+            Task<bool> joining=null;
             if(!disableStartButton){
-                joinServer(codeField.text);
+                joining=joinServer(codeField.text);
                 
             }
             disableStartButton=true;
             hideNetworkButtons();
+            if(joining!=null){showNetworkButtonsIfFailed(joining);}
         });
         toggleCodeDisplay.onClick.AddListener(()=>{
             codeObfuscator.SetActive(!codeObfuscator.activeInHierarchy);
@@ -104,5 +108,12 @@ public  class networkButtonScript:MonoBehaviour{
     }
     public void hideNetworkButtons(){
         gameObject.SetActive(false);
+    }
+    //A start that throws, or ends in null or false, shows the buttons again so that the user can retry.
+    async void showNetworkButtonsIfFailed<T>(Task<T> start){
+        try{T result=await start;if(result!=null&&!result.Equals(false)){return;}}
+        catch(Exception e){Debug.LogError(e.Message);}
+        disableStartButton=false;
+        gameObject.SetActive(true);
     }
 }

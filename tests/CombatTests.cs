@@ -56,16 +56,19 @@ public class CombatTests
     [Fact]
     public void BurstRifleFiresItsBulletsTheDelayApart()
     {
-        string o = Run(Playing + "click Slot0Gun3\nframes 31\npress Mouse0\nframes 2\nshow\nframes 1\nshow\nframes 3\nshow\nframes 1\nshow\nframes 4\nshow\nframes 20\nshow\n");
-        Assert.Equal(new[] { "24/24", "23/24", "23/24", "22/24", "21/24", "21/24" }, Lines(o, "text AmmoText: "));
+        string o = Run(Playing + "click Slot0Gun3\nframes 31\npress Mouse0\nframes 2\nshow\nframes 1\nshow\nframes 3\nshow\nframes 1\nshow\nframes 4\nshow\nframes 20\nshow\n"
+            + "press Alpha2\nframes 2\npress Alpha1\nframes 40\nshow\n");
+        Assert.Equal(new[] { "24/24", "23/24", "23/24", "22/24", "21/24", "21/24", "21/24" }, Lines(o, "text AmmoText: "));
     }
 
     [Fact]
     public void GrenadesExplodeOnContactHurtingAndKnockingBack()
     {
         string o = Run(WithBob + "press Alpha2\nframes 31\n" + AimAtBob + "press Mouse0\nframes 3\ninspect Grenade(Clone)\nframes 20\ninspect Player(Clone)\n"
-            + "mouse 0 -30\nframes 31\npress Mouse0\nframes 10\nshow\ninspect Player(Clone)\n");
-        Assert.Single(Blocks(o, "Grenade(Clone)"));
+            + "mouse 0 -30\nframes 31\npress Mouse0\nframes 10\nshow\ninspect Player(Clone)\n"
+            + "mouse 15 30\nframes 31\npress Mouse0\nframes 3500\ninspect Grenade(Clone)\nframes 200\ninspect Grenade(Clone)\n");
+        Assert.Equal(2, Blocks(o, "Grenade(Clone)").Length);
+        Assert.Contains("No object named Grenade(Clone)", o);
         Assert.Equal(2, Lines(o, "exploding @").Length);
         Assert.Equal(new[] { 100f, 50f, 80f, 50f }, Floats(o, "health"));
         float[][] at = Positions(o, "Player(Clone)");

@@ -43,12 +43,14 @@ public class LobbyTests
         Assert.Contains("Client connecting through relay allocation " + allocation, joined);
         foreach (string script in new[] { "", "type CodeField ZZZZZZ\n" })
         {
-            string refused = Run("frames 1\n" + script + "click JoinButton\nframes 1\nshow\n", relay: relay);
-            Assert.Contains("Joining server: ", refused);
-            Assert.DoesNotContain("Client connecting", refused);
-            Assert.Empty(Lines(refused, "text CodeText"));
+            string[] refused = Run("frames 1\n" + script + "click JoinButton\nframes 1\nshow\ntype CodeField " + code + "\nclick JoinButton\n", relay: relay).Split("cursor:");
+            Assert.Contains("Joining server: ", refused[0]);
+            Assert.DoesNotContain("Client connecting", refused[0]);
+            Assert.Empty(Lines(refused[1], "text CodeText"));
+            Assert.Single(Lines(refused[1], "field NameField: "));
+            Assert.Contains("Client connecting", refused[1]);
         }
-        Assert.Contains("Relay: join code ZZZZZZ not found", Run("frames 1\ntype CodeField ZZZZZZ\nclick JoinButton\n", relay: relay));
+        Assert.Contains("Error: Join code not found: ZZZZZZ", Run("frames 1\ntype CodeField ZZZZZZ\nclick JoinButton\n", relay: relay));
         File.Delete(relay);
     }
 

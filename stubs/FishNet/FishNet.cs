@@ -110,6 +110,8 @@ namespace FishNet.Object
         public virtual void OnStartNetwork() { }
         public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }
+        public virtual void OnStopServer() { }
+        public virtual void OnStopClient() { }
         public virtual void OnStopNetwork() { }
         public virtual void CreateReconcile() { }
     }
@@ -318,6 +320,8 @@ namespace FishNet.Managing.Server
         {
             foreach (NetworkBehaviour b in go.GetComponentsInHierarchy().Where(b => b.networkStarted))
             {
+                if (b.clientStarted) NetworkManager.Call(b, x => x.OnStopClient(), "OnStopClient");
+                NetworkManager.Call(b, x => x.OnStopServer(), "OnStopServer");
                 NetworkManager.Call(b, x => x.OnStopNetwork(), "OnStopNetwork");
                 b.networkStarted = b.serverStarted = b.clientStarted = false;
             }

@@ -85,11 +85,7 @@ namespace Unity.Services.Relay
         public Task<JoinAllocation> JoinAllocationAsync(string joinCode)
         {
             string line = File.Exists(Registry) ? File.ReadAllLines(Registry).LastOrDefault(l => l.StartsWith(joinCode.ToUpperInvariant() + " ")) : null;
-            if (line == null)
-            {
-                UnityEngine.Debug.LogError("Relay: join code " + joinCode + " not found");
-                throw new RelayServiceException("Join code not found: " + joinCode);
-            }
+            if (line == null) throw new RelayServiceException("Join code not found: " + joinCode);
             return Task.FromResult(new JoinAllocation { AllocationId = Guid.Parse(line.Split(' ')[1]) });
         }
     }
