@@ -16,7 +16,7 @@ public class CLIENT_AmmoDisplayScript:MonoBehaviour
         if(currentPlayer.weapon()==null){return;}
         updateWeaponInformation(currentPlayer.weapon().ammoType);
         updateText(currentPlayer.weapon().currentAmmo,currentPlayer.weapon().wv_magazineSize);
-        image.rectTransform.localRotation=Quaternion.Euler(new Vector3(0,0,360*((float)currentPlayer.weapon().reloadDelayTicks/(float)currentPlayer.weapon().wv_reloadSpeed)));
+        image.rectTransform.localRotation=Quaternion.Euler(new Vector3(0,0,360*((float)currentPlayer.weapon().reloadDelayTicks/currentPlayer.weapon().wv_reloadSpeed)));
     }
     public void updateWeaponInformation(Sprite newAmmoTypeSprite){
         image.sprite=newAmmoTypeSprite;

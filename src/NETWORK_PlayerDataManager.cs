@@ -65,8 +65,7 @@ public class NETWORK_PlayerDataManager:NetworkBehaviour{
     }
     void HandleConnectionStateClient(RemoteConnectionStateArgs state)
     {
-        int cid=state.ConnectionId;
-        NetworkConnection conn=InstanceFinder.ClientManager.Clients[cid];
+        NetworkConnection conn=InstanceFinder.ClientManager.Clients[state.ConnectionId];
         if(state.ConnectionState==RemoteConnectionState.Started){
             AddPlayer(conn);
         }

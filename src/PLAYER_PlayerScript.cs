@@ -257,8 +257,7 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 	{
 		Ray downCast = new Ray(transform.position, Vector3.down);
 		float associatedRadius = explosiveVelocity.y > 0 ? cc.radius * 0.5f : cc.radius; //half the radius if moving upwards
-		bool result = Physics.SphereCast(downCast, associatedRadius, cc.height / 2 - (0.4f), SERVER_settingsScript.Instance.sv_groundedLayers.Value, QueryTriggerInteraction.Ignore);
-		return result;
+		return Physics.SphereCast(downCast, associatedRadius, cc.height / 2 - (0.4f), SERVER_settingsScript.Instance.sv_groundedLayers.Value, QueryTriggerInteraction.Ignore);
 	}
 
 
@@ -594,7 +593,7 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 	void LateUpdate()
 	{
 		if (IsOwner) {
-			UIhealthBar.value = (float)escr.health.Value / (float)escr.maxHealth;
+			UIhealthBar.value = escr.health.Value / escr.maxHealth;
 		}
 
 		if (!IsOwner && SERVER_GameManagementScript.Instance.currentGameState.Value ==
@@ -801,10 +800,9 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 			Vector3 totalRotation = new Vector3(md.Pitch, md.Yaw, 0);
 			writeTotalRotation(totalRotation);
 			uint explosionCacheIndex = currentTick + localReconciliationTimeDifferential;
-			int offset = 0;
 
-			if (explosionCache.ContainsKey(explosionCacheIndex + (uint)offset))
-				foreach (cacheExplosion ce in explosionCache[explosionCacheIndex + (uint)offset])
+			if (explosionCache.ContainsKey(explosionCacheIndex))
+				foreach (cacheExplosion ce in explosionCache[explosionCacheIndex])
 				{
 					SERVER_ExplosionScript.simulateExplosion(ce.type, ce.position, ce.target, ce.source, ce.doDamage,
 						ce.selfKnockback, ce.knockback, ce.isSource);
@@ -822,7 +820,6 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 		velocity = rd.Velocity;
 		explosiveVelocity = rd.ExplosiveVelocity;
 
-		uint rdt = rd.GetTick();
-		currentTick = rdt;
+		currentTick = rd.GetTick();
 	}
 }

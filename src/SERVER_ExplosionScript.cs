@@ -60,10 +60,9 @@ public class SERVER_ExplosionScript : MonoBehaviour
         
         foreach (GameObject b in GameObject.FindGameObjectsWithTag("Player").ToList()) {
             PLAYER_PlayerScript plr = b.GetComponent<PLAYER_PlayerScript>();
-            Vector3 vec = transform.position;
             Vector3 plrAdjuster = new Vector3(0, plr.transform.localScale.y, 0);
-            Vector3 vmm = plr.transform.position - plrAdjuster;
-            if (Vector3.Distance(plr.transform.position, vec) < wv_explosionSize || Vector3.Distance(vmm, vec) < wv_explosionSize) {
+            Vector3 feetPosition = plr.transform.position - plrAdjuster;
+            if (Vector3.Distance(plr.transform.position, transform.position) < wv_explosionSize || Vector3.Distance(feetPosition, transform.position) < wv_explosionSize) {
                 bool isSource = source.pls.recursivelyCheckIfTargetIsSource(plr.transform);
                 simulateExplosion(0, transform.position, plr, source, source.IsServerInitialized, wv_selfExplosionKnockback, wv_explosionKnockback, isSource);
                 if (CLIENT_ClientManager.Instance.pls.IsServerInitialized) {
@@ -82,17 +81,16 @@ public class SERVER_ExplosionScript : MonoBehaviour
     }
 
     public static void simulateExplosion(int type, Vector3 projectilePosition, PLAYER_PlayerScript target, SERVER_EntityScript source, bool doDamage, float selfKnockback, float knockback, bool isSource) {
-        PLAYER_PlayerScript plr = target;
         if (type == 0) {
-            Vector3 direction = plr.transform.position - projectilePosition;
-            for (int i = 0; plr.isGrounded() && i < 10; i++) {
+            Vector3 direction = target.transform.position - projectilePosition;
+            for (int i = 0; target.isGrounded() && i < 10; i++) {
                 print("ig , resim: " + i);
-                plr.transform.position = new Vector3(plr.transform.position.x, plr.transform.position.y + 0.1f, plr.transform.position.z);
+                target.transform.position = new Vector3(target.transform.position.x, target.transform.position.y + 0.1f, target.transform.position.z);
             }
-            float carriedSpeed = plr.explosiveVelocity.magnitude * 1.1f;
-            plr.explosiveVelocity *= 0.5f;
-            plr.explosiveVelocity += direction.normalized * ((isSource ? selfKnockback : knockback) + carriedSpeed);
-            plr.velocity *= 0.3f;
+            float carriedSpeed = target.explosiveVelocity.magnitude * 1.1f;
+            target.explosiveVelocity *= 0.5f;
+            target.explosiveVelocity += direction.normalized * ((isSource ? selfKnockback : knockback) + carriedSpeed);
+            target.velocity *= 0.3f;
         }
     }
 }

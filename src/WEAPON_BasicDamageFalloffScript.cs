@@ -12,12 +12,12 @@ public class WEAPON_BasicDamageFalloffScript : WEAPON_DamageScript
     protected override void Awake()
     {
         base.Awake();
-        source_asGun = (object)source as WEAPON_BasicGun;
+        source_asGun = source as WEAPON_BasicGun;
     }
     public override float damage(bool isHeadshot)
     {
-        print((float)distanceToTarget/source_asGun.wv_maxRange);
-        baseDamageBody = damageCurveOverDistance.Evaluate((float)distanceToTarget/source_asGun.wv_maxRange);
+        print(distanceToTarget/source_asGun.wv_maxRange);
+        baseDamageBody = damageCurveOverDistance.Evaluate(distanceToTarget/source_asGun.wv_maxRange);
         baseDamageHead = baseDamageBody*headshotDamageMultiplier;
 
         return base.damage(isHeadshot);
