@@ -53,9 +53,9 @@ public class PROJ_BasicProjectile : MonoBehaviour
     }
 
     public void checkAhead(bool reverse = false) {
-        RaycastHit[] rch = Physics.SphereCastAll(transform.position + (reverse ? currentVelocity.normalized * -1.5f : Vector3.zero), colliderWidth, currentVelocity.normalized, reverse ? 1.6f : (currentVelocity.magnitude / 60), collisionMask);            
-        foreach (RaycastHit rc in rch) {
-            if (!source.pls.recursivelyCheckIfTargetIsSource(rc.transform))
+        RaycastHit[] hits = Physics.SphereCastAll(transform.position + (reverse ? currentVelocity.normalized * -1.5f : Vector3.zero), colliderWidth, currentVelocity.normalized, reverse ? 1.6f : (currentVelocity.magnitude / 60), collisionMask);            
+        foreach (RaycastHit hit in hits) {
+            if (!source.pls.recursivelyCheckIfTargetIsSource(hit.transform))
                 OnCollide(transform.position);
         }
     }

@@ -139,7 +139,7 @@ public class SERVER_EntityScript : NetworkBehaviour
     }
 
 
-    public void sendDamage(float prev, float next, bool idk) {
+    public void sendDamage(float prev, float next, bool asServer) {
         pls.TakeDamage((prev - next) / maxHealth);
     }
 }

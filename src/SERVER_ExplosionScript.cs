@@ -27,8 +27,8 @@ public class SERVER_ExplosionScript : MonoBehaviour
     {
         foreach (var ps in explosionParticles)
         {
-            var gmod = ps.main;
-            gmod.scalingMode = ParticleSystemScalingMode.Local;
+            var main = ps.main;
+            main.scalingMode = ParticleSystemScalingMode.Local;
             ps.transform.localScale *= wv_explosionParticleSize;
             ps.transform.parent = null;
         }

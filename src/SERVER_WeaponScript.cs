@@ -59,10 +59,10 @@ public class SERVER_WeaponScript : NetworkBehaviour
             source = CLIENT_ClientManager.Instance.pls;
         }
         else {
-            PLAYER_PlayerScript[] g = FindObjectsByType<PLAYER_PlayerScript>(FindObjectsSortMode.None);
-            foreach (PLAYER_PlayerScript pr in g) {
-                if (pr.Owner == Owner) {    //Thin line between local/network players
-                    source = pr;
+            PLAYER_PlayerScript[] players = FindObjectsByType<PLAYER_PlayerScript>(FindObjectsSortMode.None);
+            foreach (PLAYER_PlayerScript player in players) {
+                if (player.Owner == Owner) {    //Thin line between local/network players
+                    source = player;
                 }
             }
         }

@@ -95,16 +95,16 @@ public class WEAPON_BasicGun : SERVER_WeaponScript
 
         Vector3 rayHit;
         Collider hitCollider;
-        SERVER_EntityScript tester = PerformSingleRaycast(ray, out rayHit, out hitCollider);
+        SERVER_EntityScript hitEntity = PerformSingleRaycast(ray, out rayHit, out hitCollider);
 
         #region Backwards Checking
-        if (tester == null) {
+        if (hitEntity == null) {
             Physics.queriesHitBackfaces = true;
 
-            Vector3 v0 = Quaternion.LookRotation(rayHit - tracerPos.position, Vector3.up) * Vector3.forward;
-            ray = new Ray(tracerPos.position - v0, v0);
+            Vector3 tracerDirection = Quaternion.LookRotation(rayHit - tracerPos.position, Vector3.up) * Vector3.forward;
+            ray = new Ray(tracerPos.position - tracerDirection, tracerDirection);
 
-            tester = PerformSingleRaycast(ray, out rayHit, out hitCollider);
+            hitEntity = PerformSingleRaycast(ray, out rayHit, out hitCollider);
             Physics.queriesHitBackfaces = false;
         }
         #endregion
@@ -112,7 +112,7 @@ public class WEAPON_BasicGun : SERVER_WeaponScript
         //DAMAGE--------------------------------------------------------------
         damageSource.distanceToTarget = Vector3.Distance(tracerPos.position, rayHit);
 
-        if (tester != null) { ProcessHit(tester, hitCollider, rayHit); }
+        if (hitEntity != null) { ProcessHit(hitEntity, hitCollider, rayHit); }
         //--------------------------------------------------------------------
         if (IsServerInitialized) { //HITSCAN -- SYNC ALL CLIENTS
             syncBullet_RPC(rayHit, isDuplicate);

@@ -72,8 +72,7 @@ public class WEAPON_GunAlternateModesScript : WEAPON_BasicGun
             // follow to restore them.
             RollbackManager.Rollback(source.CurrentPreciseTick, RollbackPhysicsType.Physics, base.IsOwner);
         }
-        bool DEBUG_BOOL_AUTHORITY = false;
-        FireBulletRaycast(DEBUG_BOOL_AUTHORITY);
+        FireBulletRaycast(false);
         if (base.IsServerInitialized)
         {
             RollbackManager.Return();

@@ -34,9 +34,9 @@ public class WEAPON_ShotgunScript : WEAPON_BasicGun
         for (int i = 0; i < bulletCount; i++)
         {
             // Every pellet passes true except the last one, which passes false.
-            bool DEBUG_BOOL_AUTHORITY = (i == (bulletCount - 1)) ? false : true;
+            bool isDuplicate = i != bulletCount - 1;
 
-            FireBulletRaycast(DEBUG_BOOL_AUTHORITY);
+            FireBulletRaycast(isDuplicate);
         }
         if (base.IsServerInitialized)
         {

@@ -88,23 +88,23 @@ public  class networkButtonScript:MonoBehaviour{
         optionsHider.SetActive(false);
     }
     async Task<string> createRelay(){
-        Allocation a=await RelayService.Instance.CreateAllocationAsync(31);
-        _networkManager.TransportManager.GetTransport<FishyUnityTransport>().SetRelayServerData(AllocationUtils.ToRelayServerData(a,"dtls"));
-        string jc=await RelayService.Instance.GetJoinCodeAsync(a.AllocationId);
-        print("join at: "+jc);
-        codeDisplay.text=jc;
+        Allocation allocation=await RelayService.Instance.CreateAllocationAsync(31);
+        _networkManager.TransportManager.GetTransport<FishyUnityTransport>().SetRelayServerData(AllocationUtils.ToRelayServerData(allocation,"dtls"));
+        string joinCode=await RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId);
+        print("join at: "+joinCode);
+        codeDisplay.text=joinCode;
         codeDisplayParent.SetActive(true);
-        if(_networkManager.ServerManager.StartConnection()){_networkManager.ClientManager.StartConnection();return jc;}
+        if(_networkManager.ServerManager.StartConnection()){_networkManager.ClientManager.StartConnection();return joinCode;}
         else{return null;}
     }
     async Task<bool> joinServer(string joinCode){
         print("Joining server: "+joinCode);
         if(string.IsNullOrEmpty(joinCode)){return false;}
-        JoinAllocation a=await RelayService.Instance.JoinAllocationAsync(joinCode);
+        JoinAllocation allocation=await RelayService.Instance.JoinAllocationAsync(joinCode);
         codeDisplay.text=joinCode;
         codeDisplayParent.SetActive(true);
-        _networkManager.TransportManager.GetTransport<FishyUnityTransport>().SetRelayServerData(AllocationUtils.ToRelayServerData(a,"dtls"));
-        return ((!string.IsNullOrEmpty(joinCode)))?_networkManager.ClientManager.StartConnection():false;
+        _networkManager.TransportManager.GetTransport<FishyUnityTransport>().SetRelayServerData(AllocationUtils.ToRelayServerData(allocation,"dtls"));
+        return !string.IsNullOrEmpty(joinCode)?_networkManager.ClientManager.StartConnection():false;
     }
     public void hideNetworkButtons(){
         gameObject.SetActive(false);
