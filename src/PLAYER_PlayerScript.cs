@@ -502,7 +502,7 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 	}
 
 	[ObserversRpc(ExcludeOwner = true)]
-	public void emailTotalRotation(Vector3 newRotation)
+	public void writeTotalRotation_RPC(Vector3 newRotation)
 	{
 		writeTotalRotation(newRotation);
 	}
@@ -719,10 +719,10 @@ public class PLAYER_PlayerScript : FishNet.Object.NetworkBehaviour
 
 		if ((controls[5] ^ controls[6]) && !isReplaying)
 		{
-			bool of = controls[6];
+			bool offhanding = controls[6];
 			if (IsServerInitialized)
-				S_setOffhanding(of);
-			UpdateWeaponVisual(of);
+				S_setOffhanding(offhanding);
+			UpdateWeaponVisual(offhanding);
 		}
 
 		groundedStatus = isGrounded();
