@@ -39,12 +39,9 @@ public class WEAPON_GunAlternateModesScript : WEAPON_BasicGun
         if (attackDelayTicks > 0) return;
         attackDelayTicks = wv_attackSpeed;
 
-        if(burstFireSettings.enabled)
-        {
-            // For example, a length of 3 with a delay of 4 starts at 8, so bullets fire on counts
-            // 8, 4 and 0.
-            burstFireSettings.CurrentBurstFireTickCount = burstFireSettings.burstDelayBetweenBullets * (burstFireSettings.burstLength - 1);
-        }
+        // For example, a length of 3 with a delay of 4 starts at 8, so bullets fire on counts
+        // 8, 4 and 0.
+        burstFireSettings.CurrentBurstFireTickCount = burstFireSettings.burstDelayBetweenBullets * (burstFireSettings.burstLength - 1);
     }
 
     public override void FixedUpdate()
